@@ -304,19 +304,16 @@ namespace FuelDepot
             {
                 if (!ps.bIsStatic)
                 {
-                    int pmax = ps.ParticleCount;
-
-                    for (int p = 0; p < pmax; p++)
+                    // Walks down from the last live particle, so the one that expiring moves
+                    // into slot p has already been updated this frame and no stale slot past the
+                    // count is visited.
+                    for (int p = ps.ParticleCount - 1; p >= 0; p--)
                     {
                         ps.ParticleLife[p] -= delta;
                         if (ps.ParticleLife[p] <= 0)
                         {
                             //remove particle
                             int ps_id = ParticleSystem.IndexOf(ps);
-                            // Expiring moves the last live particle into slot p, yet p still
-                            // advances, so that moved particle skips this frame's update. The loop
-                            // bound pmax was taken before the loop and is not reduced, so indices
-                            // past the new count are still visited.
                             GameParticleSystemParticleExpire(ps_id, p);
                         }
                         else
@@ -715,8 +712,9 @@ namespace FuelDepot
             // with the player's id.
             PlayerProjectileCount = 0;
 
-            int pmax = ParticleSystem[ProjectileParticleId].ParticleCount;
-            for (int i = 0; i < pmax; i++)
+            // Walks down from the last shot, so a shot that expiring moves into slot i has
+            // already been tested this frame.
+            for (int i = ParticleSystem[ProjectileParticleId].ParticleCount - 1; i >= 0; i--)
             {
                 int tag_id = ParticleSystem[ProjectileParticleId].ParticleTag[i];
 
@@ -824,9 +822,7 @@ namespace FuelDepot
                                             GameExplosionAdd(j, object_id);
                                         }
                                         // The projectile in slot i is replaced by the last
-                                        // projectile. The outer loop still moves on to i+1, and
-                                        // pmax is fixed, so the moved projectile is not tested
-                                        // this frame.
+                                        // projectile, which was tested already.
                                         GameParticleSystemParticleExpire(ProjectileParticleId, i);
                                     }
 

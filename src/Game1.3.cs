@@ -410,6 +410,207 @@ namespace FuelDepot
             }
             LogicMenuTimer += delta;
         }
+        protected void GameUpdateLogicPlay(float delta)
+        {
+            Viewport viewport = graphics.GraphicsDevice.Viewport;
+            // The menu fades the title back in.
+            GameUpdateLogicMenuTitleAlpha(0);
+            if (bPaused)
+            {
+                // Start resumes; Back returns to the menu and keeps the game for Continue.
+                if (GameInputGetButton(Buttons.Start))
+                {
+                    GameScreenSpriteShow(PauseSpriteId, false);
+                    bPaused = false;
+                }
+                else if (GameInputGetButton(Buttons.Back))
+                {
+                    GameAudioPlay("MenuClickBeep");
+                    GameScreenSpriteShow(PauseSpriteId, false);
+                    bPaused = false;
+                    GameUpdateSaveGame(false);
+                    GameInitializeLevel(true);
+                    GameState = GState.Menu;
+                    LogicMenuState = 1;
+                    LogicMenuSelection = 0;
+                    GameUpdateSetPresence();
+                }
+                return;
+            }
+            GameUpdateRespawn(delta);
+            if (GameInputGetButton(Buttons.Start))
+            {
+                GameAudioPlay("MenuClickBeep");
+                GameScreenSpritePositionSet(PauseSpriteId, new Vector2(viewport.Width / 2f, viewport.Height / 2f));
+                GameScreenSpriteShow(PauseSpriteId, true);
+                bPaused = true;
+            }
+            if (GameInputGetButton(Buttons.Y))
+                bCameraOverhead = !bCameraOverhead;
+            if (GameInputGetButton(Buttons.LeftStick))
+                bDebugMode = !bDebugMode;
+        }
+        protected void GameUpdateLogicNext(float delta)
+        {
+            Viewport viewport = graphics.GraphicsDevice.Viewport;
+            int cy = viewport.Height / 2 - 64;
+            GamePrintString(LargeFontId, -1, cy, Color.White, "WAVE {0} COMPLETE", GameWave);
+            GamePrintString(-1, cy + 64, Color.White, "SCORE {0}", PlayerScore);
+            GameScreenSpritePositionSet(AButtonSpriteId, new Vector2(viewport.Width / 2f, cy + 160));
+            GameScreenSpriteShow(AButtonSpriteId, true);
+            // A starts the next wave, scored at the wave's multiplier, and keeps it for Continue.
+            if (GameInputGetButton(Buttons.A))
+            {
+                GameAudioPlay("MenuClickBeep");
+                GameScreenSpriteShow(AButtonSpriteId, false);
+                GameWave++;
+                GameScoreMultiplier = GameWave;
+                GameInitializeLevel(false);
+                GameUpdateSaveGame(false);
+                GameState = GState.Play;
+                GameUpdateSetPresence();
+                bMenuButton = true;
+            }
+        }
+        protected void GameUpdateLogicOver(float delta)
+        {
+            Viewport viewport = graphics.GraphicsDevice.Viewport;
+            int cy = viewport.Height / 2 - 96;
+            GamePrintString(LargeFontId, -1, cy, Color.Red, "GAME OVER");
+            GamePrintString(-1, cy + 64, Color.White, "SCORE {0}", PlayerScore);
+            GamePrintString(-1, cy + 104, Color.White, "KILLS {0}   SHOTS {1}", TotalKills, TotalShots);
+            GamePrintString(-1, cy + 144, Color.White, "HIT RATE {0}%", (TotalShots > 0) ? (TotalKills * 100) / TotalShots : 0);
+            GameScreenSpritePositionSet(AButtonSpriteId, new Vector2(viewport.Width / 2f, cy + 224));
+            GameScreenSpriteShow(AButtonSpriteId, true);
+            if (GameInputGetButton(Buttons.A))
+            {
+                GameAudioPlay("MenuClickBeep");
+                GameScreenSpriteShow(AButtonSpriteId, false);
+                GameInitializeLevel(true);
+                GameState = GState.Menu;
+                LogicMenuState = 1;
+                LogicMenuSelection = 0;
+                GameUpdateSetPresence();
+            }
+        }
+        /// <summary>
+        /// One page for each thing the player meets. The page's object is shown, where a hidden one
+        /// is placed in open space, and the camera circles it; leaving the page puts it back.
+        /// </summary>
+        protected void GameUpdateLogicTutorial(float delta)
+        {
+            Viewport viewport = graphics.GraphicsDevice.Viewport;
+            int[] page_object_id = { PlayerObjectId, EnemyObjectId[0], EnemyObjectId[7], EnemyObjectId[10], CrateObjectId[0], PickupObjectId[0] };
+            bool bback = GameInputGetButton(Buttons.B) || GameInputGetButton(Buttons.Back);
+            if (TutorialPage < 0 || bback || GameInputGetButton(Buttons.A))
+            {
+                if (TutorialPage >= 0)
+                {
+                    GameAudioPlay("MenuClickBeep");
+                    GameObjectPositionSet(CameraObjectId, TutorialObjectPos);
+                    GameObjectShow(CameraObjectId, bTutorialObjectVisible);
+                }
+                TutorialPage++;
+                if (bback || TutorialPage == TutorialText.Length)
+                {
+                    GameScreenSpriteShow(AButtonSpriteId, false);
+                    TutorialPage = -1;
+                    CameraObjectId = PlayerObjectId;
+                    GameState = GState.Menu;
+                    GameUpdateSetPresence();
+                    return;
+                }
+                CameraObjectId = page_object_id[TutorialPage];
+                TutorialObjectPos = GameObjectPositionGet(CameraObjectId);
+                bTutorialObjectVisible = GameObjectVisible(CameraObjectId);
+                if (!bTutorialObjectVisible)
+                    GameObjectPositionSet(CameraObjectId, new Vector3(0, 0, 1500));
+                GameObjectShow(CameraObjectId, true);
+            }
+            int cy = viewport.Height - 224;
+            GamePrintString(LargeFontId, -1, cy, Color.White, "{0}", TutorialText[TutorialPage][0]);
+            for (int i = 1; i < TutorialText[TutorialPage].Length; i++)
+            {
+                cy += 40;
+                GamePrintString(-1, cy, Color.White, "{0}", TutorialText[TutorialPage][i]);
+            }
+            Vector2 abutton = GameScreenSpriteImageSize(AButtonSpriteId);
+            GameScreenSpritePositionSet(AButtonSpriteId, new Vector2(viewport.Width - (32 + abutton.X / 2), viewport.Height - (32 + abutton.Y / 2)));
+            GameScreenSpriteShow(AButtonSpriteId, true);
+        }
+        /// <summary>
+        /// Two visible objects touch when their centres are closer than the sum of their radii.
+        /// </summary>
+        protected bool GameObjectCollide(int object_id, int other_id)
+        {
+            if (!GameObjectVisible(object_id) || !GameObjectVisible(other_id))
+                return false;
+            float rad = GameObjectRadiusGet(object_id) + GameObjectRadiusGet(other_id);
+            return (GameObjectPositionGet(other_id) - GameObjectPositionGet(object_id)).LengthSquared() < rad * rad;
+        }
+        protected void GameUpdateCollision(float delta)
+        {
+            if (bPaused || (GameState != GState.Play && GameState != GState.Next))
+                return;
+            // Pickups: tag 0 rockets, 1 nukes, 2 rails, 3 and 4 score.
+            for (int i = 0; i < 2; i++)
+            {
+                int pickup_id = PickupObjectId[i];
+                if (GameObjectCollide(PlayerObjectId, pickup_id))
+                {
+                    Vector3 pickup_pos = GameObjectPositionGet(pickup_id);
+                    int quantity = GamePickupQuantityGetId(pickup_id);
+                    GamePickupShowId(pickup_id, false);
+                    PickupContents = GameObjectTagGet(pickup_id);
+                    PickupContentsTimer = 2.0f;
+                    switch (PickupContents)
+                    {
+                        case 0: RocketCount += quantity;
+                            break;
+                        case 1: NukeCount += quantity;
+                            break;
+                        case 2: RailCount += quantity;
+                            break;
+                        default: PlayerScore += quantity * 1000 * GameScoreMultiplier;
+                            break;
+                    }
+                    for (int p = 0; p < 64; p++)
+                    {
+                        Vector3 burst = new Vector3((float)(random.NextDouble() - 0.5), (float)(random.NextDouble() - 0.5), (float)(random.NextDouble() - 0.5));
+                        GameParticleSystemParticleAdd(PickupParticleId, pickup_pos, burst * 400.0f, Color.White, 1.0f, 0);
+                    }
+                    GameAudioPlay("PickupRelease");
+                }
+            }
+            // A rocket's tag holds its target.
+            for (int i = 0; i < 5; i++)
+            {
+                int rocket_id = RocketObjectId[i];
+                int target_id = GameObjectTagGet(rocket_id);
+                if (target_id != -1 && GameObjectCollide(rocket_id, target_id))
+                {
+                    GameUpdateEnemyKill(target_id, GameUpdateEnemyGet(target_id), PlayerObjectId);
+                    GameExplosionAdd(rocket_id, -1);
+                }
+            }
+            for (int i = 0; i < EnemyObjectMax; i++)
+            {
+                int enemy_id = EnemyObjectId[i];
+                if (GameObjectCollide(PlayerObjectId, enemy_id))
+                {
+                    GameExplosionAdd(PlayerObjectId, -1);
+                    GameUpdateEnemyKill(enemy_id, i, PlayerObjectId);
+                }
+                else if (GameObjects[enemy_id].model_id == EnemyTugModelId)
+                {
+                    for (int c = 0; c < 10; c++)
+                    {
+                        if (GameObjectCollide(enemy_id, CrateObjectId[c]))
+                            GameUpdateEnemyAcquirePod(enemy_id, CrateObjectId[c]);
+                    }
+                }
+            }
+        }
         protected void GameUpdateHighScores()
         {
             // The table holds six entries in descending order. Using >= places a tied score above
@@ -455,7 +656,7 @@ namespace FuelDepot
             for (int i = 0; i < 2; i++)
             {
                 GamePickupShow(i, LoadGameData.bPickupVis[i]);
-                GameObjectPositionSet(PickupObjectId[i], LoadGameData.PickupPos[i]);
+                GamePickupPositionSet(i, LoadGameData.PickupPos[i]);
             }
             GameInitializeLevel(false);
         }
@@ -663,6 +864,30 @@ namespace FuelDepot
                     // Clearing this lets a new selection start later while bSaveGameDevice is
                     // still false.
                     bSaveGameRequested = false;
+                }
+            }
+        }
+        /// <summary>
+        /// The signed-in gamer's presence follows the game state: at the menu, in the tutorial, or
+        /// playing with the wave as its value.
+        /// </summary>
+        protected void GameUpdateSetPresence()
+        {
+            if (bActivePlayer && Gamer.SignedInGamers[ActivePlayer] != null)
+            {
+                GamerPresence presence = Gamer.SignedInGamers[ActivePlayer].Presence;
+                switch (GameState)
+                {
+                    case GState.Menu:
+                        presence.PresenceMode = GamerPresenceMode.AtMenu;
+                        break;
+                    case GState.Tuto:
+                        presence.PresenceMode = GamerPresenceMode.TutorialMode;
+                        break;
+                    default:
+                        presence.PresenceMode = GamerPresenceMode.Level;
+                        presence.PresenceValue = GameWave;
+                        break;
                 }
             }
         }

@@ -602,9 +602,9 @@ namespace FuelDepot
                 }
             }
 
-            // On game over, every HUD sprite this method turns on is hidden, except the reticules,
-            // which are already hidden outside Play.
-            if ( GameState == GState.Over )
+            // On game over and back at the menu, every HUD sprite this method turns on is hidden,
+            // except the reticules, which are already hidden outside Play.
+            if ( GameState == GState.Over || GameState == GState.Menu )
             {
                 GameScreenSpriteShow( EnemyAttackSpriteId, false );
                 GameScreenSpriteShow( EnemyRamSpriteId, false );

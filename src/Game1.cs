@@ -1,8 +1,10 @@
 #region Using Statements
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
@@ -12,6 +14,392 @@ namespace FuelDepot
 {
 	public partial class Game1 : Microsoft.Xna.Framework.Game
 	{
+    #region ==FIELDS==
+
+    // sizes and speeds (distances in world units, speeds in units per frame unless noted)
+    protected const float PlayerRadius = 32.0f;
+    protected const float PlayerSpeed = 25.0f;
+    protected const float CrateRadius = 40.0f;
+    protected const float CrateLostRange = 12000.0f;
+    protected const float NukeRadius = 64.0f;
+    protected const float RailRange = 10000.0f;
+    protected const int RailParticles = 200;
+    protected const float RocketSpeed = 30.0f;
+    protected const float EnemyAttackFireRange = 3000.0f;
+    // enemy shots fly in units per second, like the player's
+    protected const float EnemyAttackFireSpeed = 2000.0f;
+    protected const float EnemyTugThrustSize = 24.0f;
+    protected const float EnemyGunstarThrustSize = 48.0f;
+    protected const int EnemyObjectMax = 15;
+    protected const int ScreenSpriteMax = 64;
+    protected const int TextLineMax = 50;
+    protected const float DefaultBlendScale = 0.75f;
+    protected const float SpecularRatio = 0.5f;
+    protected const float SpecularStyle = 0.5f;
+    protected const float SpecularPower = 16.0f;
+
+    // xna
+    protected GraphicsDeviceManager graphics;
+    protected SpriteBatch spriteBatch;
+    protected AudioEngine audioEngine;
+    protected WaveBank waveBank;
+    protected SoundBank soundBank;
+    protected AudioEmitter emitter;
+    protected AudioListener listener;
+    protected Cue emitterCue;
+    protected Random random;
+
+    // engine tables
+    protected GameEngineModel[] GameModels = new GameEngineModel[32];
+    protected int GameEngineModelCount;
+    protected GameEngineObject[] GameObjects = new GameEngineObject[128];
+    protected int GameEngineObjectCount;
+    protected float[] ObjectRespawnTime = new float[128];
+    protected BillboardSprite[] BillboardSprites = new BillboardSprite[128];
+    protected int BillboardSpriteCount;
+    protected VertexPositionColorTexture[] BillboardSpriteVertices;
+    protected VertexDeclaration BillboardSpriteVertexDecl;
+    protected VertexBuffer BillboardSpriteVertexBuffer;
+    protected BasicEffect BillboardSpriteEffect;
+    protected ScreenSprite[] ScreenSprites = new ScreenSprite[ScreenSpriteMax];
+    protected int ScreenSpriteCount;
+    protected List<GameEngineParticleSystem> ParticleSystem = new List<GameEngineParticleSystem>();
+    protected List<SpriteFont> GameFont = new List<SpriteFont>();
+    protected Effect PointSpritesEffect;
+    protected VertexDeclaration PointSpritesDecl;
+    protected Effect BumpDirectionalLightEffect;
+    protected Effect SkySphereEffect;
+    protected TextureCube SkyCubeTexture;
+    protected float GameEngineTotalMilliseconds;
+
+    // text lines, printed each frame
+    protected string[] TextLine = new string[TextLineMax];
+    protected Vector2[] TextLinePos = new Vector2[TextLineMax];
+    protected Color[] TextLineColor = new Color[TextLineMax];
+    protected int[] TextLineFontId = new int[TextLineMax];
+    protected int TextLineCount;
+
+    // camera
+    protected Matrix GameProjMatrix;
+    protected Matrix GameViewMatrix;
+    protected Vector3 GameViewPos;
+    protected Vector3 GameViewRot;
+    protected int CameraObjectId;
+    protected bool bCameraControl;
+    protected bool bCameraOverhead;
+    protected bool bDebugMode;
+    protected float PostProcessBlendScale;
+
+    // model ids; no gunstar model is loaded, so no object counts as one
+    protected int CrateModelId, RocketModelId, PlayerModelId, PickupModelId;
+    protected int EnemyAttackModelId, EnemyRamModelId, EnemyTugModelId;
+    protected int EnemyGunstarModelId = -1;
+    protected int LavaModelId, MoonModelId, PlutoModelId, VenusModelId, SkyModelId;
+
+    // object, billboard and screen sprite ids
+    protected int PlayerObjectId, VenusObjectId;
+    protected int[] CrateObjectId = new int[10];
+    protected int[] PickupObjectId = new int[2];
+    protected int[] RocketObjectId = new int[5];
+    protected int[] PlanetObjectId = new int[4];
+    protected Vector3[] PlanetStartPos = new Vector3[4];
+    protected int[] PlayerShipThrustId = new int[3];
+    protected int[] PickupGlowId = new int[2];
+    protected int[] NukeObjectId = new int[5];
+    protected float[] NukeLife = new float[5];
+    protected int SunSpriteId, SunFlareSpriteId;
+    protected int EnemyAttackSpriteId, EnemyRamSpriteId, EnemyTugSpriteId;
+    protected int CrateIconId, CrateWarningIconId, RocketIconId, NukeIconId, RailIconId;
+    protected int AButtonSpriteId, AMenuSpriteId, BButtonSpriteId, HelpSpriteId, PauseSpriteId;
+    protected int LevelFillSpriteId, LevelBoxSpriteId;
+    protected int[] CrateSpriteId = new int[10];
+    protected int[] TitleSpriteId = new int[2];
+    protected int[] ReticuleSpriteId = new int[5];
+    protected int[] Reticule2SpriteId = new int[5];
+    protected int[] Reticule3SpriteId = new int[5];
+    protected int[] Reticule4SpriteId = new int[5];
+
+    // particle system and font ids
+    protected int ExplosionParticleId, PickupParticleId, ProjectileParticleId, ProjectileTrailParticleId;
+    protected int RailParticleId, ShipTrailParticleId, VortexParticleId;
+    protected int StarParticleId, StarParticleId2, StarParticleId3;
+    protected int SmallFontId, LargeFontId, TinyFontId;
+
+    // enemies: attackers in slots 0 to 6, rams in 7 to 9, tugs in 10 to 14
+    protected int[] EnemyObjectId = new int[EnemyObjectMax];
+    protected int[,] EnemyThrustId = new int[EnemyObjectMax, 2];
+    protected Cue[] EnemyThrustLoop = new Cue[EnemyObjectMax];
+    AIState[] EnemyState = new AIState[EnemyObjectMax];
+    protected int[] EnemyTargetId = new int[EnemyObjectMax];
+    protected Vector3[] EnemyTargetPos = new Vector3[EnemyObjectMax];
+    protected Vector3[] EnemyFormationPos = new Vector3[EnemyObjectMax];
+    protected bool[] bEnemyFormation = new bool[EnemyObjectMax];
+    protected float[] EnemyStateChangeDelay = new float[EnemyObjectMax];
+    protected float[] EnemyAttackFireDelay = new float[EnemyObjectMax];
+    protected float[] EnemyTargetSpeed = new float[EnemyObjectMax];
+    protected float[] EnemyMaxSpeed = new float[EnemyObjectMax];
+    protected float[] EnemyMoveSpeed = new float[EnemyObjectMax];
+    protected int EnemyAttackCount, EnemyRamCount, EnemyTugCount, EnemyGunstarCount;
+    protected int EnemyKillCount, EnemyKillTotal, GameLevel;
+    protected bool bNextLevel;
+
+    // player
+    protected int PlayerScore, GameScoreMultiplier, GameWave;
+    protected int RocketCount, NukeCount, RailCount;
+    protected int TotalKills, TotalShots, PlayerProjectileCount;
+    protected int HudRocketId = -1;
+    protected float PlayerFireDelay, PlayerRailDelay;
+    protected bool bPlayerRocketFired;
+    protected bool bGameOver;
+    protected string PlayerName = "Player";
+    protected int ExplosionSoundIndex;
+
+    // pods and pickups
+    protected int CrateLostCount, CrateAttachCount;
+    protected int[] PickupQuantity = new int[2];
+    protected int PickupSpawnCount, PickupContents;
+    protected float PickupContentsTimer;
+
+    // game state, menu and tutorial
+    GState GameState = GState.Menu;
+    protected bool bPaused;
+    protected int LogicMenuState, LogicMenuSelection;
+    protected float LogicMenuTimer, StickReadDelay;
+    protected bool bHelpScreen, bHighScores, bMenuButton;
+    protected string[] GameRules = { "Guard the ten fuel pods from the tugs", "Destroy the wave's attackers, then the rest", "Lose all ten pods and the game is over" };
+    protected string[] LogicMenu = { "New Game", "Continue", "Controls", "Tutorial", "High Scores", "Exit" };
+    protected string[][] TutorialText =
+    {
+        new string[] { "YOUR FIGHTER", "Left stick turns, A or the stick thrusts", "Right trigger pulse shots, left trigger a rocket at the marked target", "Left shoulder the nuke, right shoulder the rail beam" },
+        new string[] { "ATTACKER", "Hunts you in formation and shoots", "Destroy the wave's total of attackers to end the wave" },
+        new string[] { "RAM", "Escorts the tugs and rams your fighter" },
+        new string[] { "TUG", "Tows the fuel pods away", "Shoot a towing tug to free its pod" },
+        new string[] { "FUEL POD", "A pod towed past 10000 units is lost", "Lose all ten and the game is over" },
+        new string[] { "PICKUP", "Dropped by destroyed attackers", "Fly into it for rockets, nukes, rails or points" },
+    };
+    protected int TutorialPage = -1;
+    protected Vector3 TutorialObjectPos;
+    protected bool bTutorialObjectVisible;
+
+    // active player and storage
+    protected bool bActivePlayer;
+    protected PlayerIndex ActivePlayer = PlayerIndex.One;
+    protected GamePadState[] LastGamePadState = new GamePadState[1];
+    protected bool bSaveGameDevice, bNoStorageDevice, bSaveGameRequested;
+    protected bool bLoadGameData, bLoadGameDataRequested;
+    protected IAsyncResult SaveGameResult;
+    protected StorageDevice SaveGameDevice;
+    protected SaveGameData LoadGameData;
+
+    #endregion
+
+    public Game1()
+    {
+        graphics = new GraphicsDeviceManager(this);
+        // the HUD is laid out for 1280x720
+        graphics.PreferredBackBufferWidth = 1280;
+        graphics.PreferredBackBufferHeight = 720;
+        Content.RootDirectory = "Content";
+        Components.Add(new GamerServicesComponent(this));
+    }
+
+    protected override void Initialize()
+    {
+        random = new Random();
+
+        audioEngine = new AudioEngine("Content/FuelDepot/Audio/FuelDepot.xgs");
+        waveBank = new WaveBank(audioEngine, "Content/FuelDepot/Audio/FuelDepot.xwb");
+        soundBank = new SoundBank(audioEngine, "Content/FuelDepot/Audio/FuelDepot.xsb");
+        emitter = new AudioEmitter();
+        listener = new AudioListener();
+
+        LoadGameData.CratePos = new Vector3[10];
+        LoadGameData.CrateRot = new Vector3[10];
+        LoadGameData.bCrateVis = new bool[10];
+        LoadGameData.PickupPos = new Vector3[2];
+        LoadGameData.bPickupVis = new bool[2];
+        GameInitializeScores();
+
+        base.Initialize();
+    }
+
+    protected override void LoadContent()
+    {
+        spriteBatch = new SpriteBatch(graphics.GraphicsDevice);
+
+        GameLoadContent();
+        GameInitializeLevel(true);
+
+        // The star fields are static: filled once with points far out, then written to their
+        // buffers.
+        foreach (int star_id in new int[] { StarParticleId, StarParticleId2, StarParticleId3 })
+        {
+            for (int index = 0; index < ParticleSystem[star_id].ParticleMax; ++index)
+            {
+                Vector3 star_pos = new Vector3((float)random.NextDouble() - 0.5f, (float)random.NextDouble() - 0.5f, (float)random.NextDouble() - 0.5f);
+                star_pos.Normalize();
+                GameParticleSystemParticleAdd(star_id, star_pos * (20000.0f + (float)random.NextDouble() * 60000.0f), Vector3.Zero, Color.White, 1.0f, 0);
+            }
+            ParticleSystem[star_id].Update();
+        }
+    }
+
+    protected override void Update(GameTime gameTime)
+    {
+        float delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+        // The first pad to press Start becomes the active player.
+        for (PlayerIndex index = PlayerIndex.One; !bActivePlayer && index <= PlayerIndex.Four; ++index)
+        {
+            if (GamePad.GetState(index).IsButtonDown(Buttons.Start))
+            {
+                ActivePlayer = index;
+                bActivePlayer = true;
+                bLoadGameDataRequested = true;
+                if (Gamer.SignedInGamers[index] != null)
+                {
+                    PlayerName = Gamer.SignedInGamers[index].Gamertag;
+                }
+            }
+        }
+
+        // While paused the world stands still; only the logic (the pause itself, camera and HUD)
+        // runs.
+        if (!bPaused)
+        {
+            GameUpdateInput(delta);
+        }
+        GameUpdateLogic(delta);
+        if (!bPaused)
+        {
+            GameUpdateEnemy(delta);
+            GameUpdateProjectile(delta);
+            GameUpdatePhysics(delta);
+            GameParticleSystemUpdate(delta);
+        }
+
+        listener.Position = GameViewPos;
+        audioEngine.Update();
+
+        LastGamePadState[0] = GamePad.GetState(ActivePlayer);
+
+        base.Update(gameTime);
+    }
+
+    protected override void Draw(GameTime gameTime)
+    {
+        graphics.GraphicsDevice.Clear(Color.Black);
+
+        GameDrawModels();
+        GameParticleSystemDraw(false);
+        GameDrawBillboardSprites();
+        GameParticleSystemDraw(true);
+        GameDrawScreenSprites();
+        GameDrawPrintStrings();
+
+        base.Draw(gameTime);
+    }
+
+    protected void GameInitializeScores()
+    {
+        // six entries, highest first
+        LoadGameData.Scores = new int[6] { 5000, 4000, 3000, 2000, 1000, 500 };
+        LoadGameData.Names = new string[6] { "Ace", "Pilot", "Cadet", "Rookie", "Recruit", "Trainee" };
+    }
+
+    /// <summary>
+    /// Sets up the wave that GameWave names. The first call creates the enemies; each enemy is
+    /// hidden with its AI cleared and comes in through GameUpdateRespawn once play runs. A new
+    /// game also resets the score, the ammo and the pods.
+    /// </summary>
+    protected void GameInitializeLevel(bool new_game)
+    {
+        int index;
+
+        if (new_game)
+        {
+            PlayerScore = 0;
+            GameScoreMultiplier = 1;
+            GameWave = 1;
+            RocketCount = 5;
+            NukeCount = 2;
+            RailCount = 3;
+            TotalKills = 0;
+            TotalShots = 0;
+            CrateLostCount = 0;
+            CrateAttachCount = 0;
+
+            // the pods go back on their ring
+            for (index = 0; index < 10; ++index)
+            {
+                float angle = (float)index * 36.0f;
+                GameObjectPositionSet(CrateObjectId[index], new Vector3((float)Math.Sin(MathHelper.ToRadians(angle)) * 500.0f, 0.0f, (float)Math.Cos(MathHelper.ToRadians(angle)) * 500.0f));
+                GameObjectRotationSet(CrateObjectId[index], new Vector3(0.0f, angle, 0.0f));
+                GamePhysicsVelocitySet(CrateObjectId[index], Vector3.Zero);
+                GameObjectShow(CrateObjectId[index], true);
+            }
+        }
+
+        EnemyKillCount = 0;
+        EnemyKillTotal = 5 + GameWave * 5;
+        GameLevel = Math.Min(GameWave, 10);
+        bNextLevel = false;
+
+        for (index = 0; index < EnemyObjectMax; ++index)
+        {
+            if (EnemyThrustLoop[index] == null)
+            {
+                if (index < 7)
+                {
+                    EnemyObjectId[index] = GameObjectAdd(EnemyAttackModelId, 40.0f);
+                }
+                else if (index < 10)
+                {
+                    EnemyObjectId[index] = GameObjectAdd(EnemyRamModelId, 32.0f);
+                }
+                else
+                {
+                    EnemyObjectId[index] = GameObjectAdd(EnemyTugModelId, 48.0f);
+                }
+                EnemyThrustId[index, 0] = GameBillboardSpriteAdd("FuelDepot/Effects/dotblue", Vector3.Zero, 32.0f, Blend.One);
+                EnemyThrustId[index, 1] = GameBillboardSpriteAdd("FuelDepot/Effects/dotblue", Vector3.Zero, 32.0f, Blend.One);
+                EnemyThrustLoop[index] = soundBank.GetCue("thrust");
+
+                // Followers of the leaders in slots 0, 3 and 6 fly behind them, one to each side.
+                if (index % 3 != 0)
+                {
+                    EnemyFormationPos[index] = new Vector3((index % 3 == 1) ? -150.0f : 150.0f, 0.0f, -150.0f);
+                }
+            }
+
+            int model_id = GameObjects[EnemyObjectId[index]].model_id;
+            if (model_id == EnemyTugModelId)
+            {
+                EnemyMaxSpeed[index] = 8.0f + GameLevel;
+            }
+            else if (model_id == EnemyRamModelId)
+            {
+                EnemyMaxSpeed[index] = 18.0f + GameLevel;
+            }
+            else
+            {
+                EnemyMaxSpeed[index] = 14.0f + GameLevel;
+            }
+
+            GameObjectShow(EnemyObjectId[index], false);
+            EnemyThrustLoop[index].Pause();
+            EnemyState[index] = AIState.None;
+            EnemyTargetId[index] = -1;
+            EnemyTargetPos[index] = Vector3.Zero;
+            bEnemyFormation[index] = false;
+            EnemyTargetSpeed[index] = 0.0f;
+            EnemyMoveSpeed[index] = 0.0f;
+            EnemyAttackFireDelay[index] = 0.0f;
+            // staggered, so the wave arrives over eight seconds
+            ObjectRespawnTime[EnemyObjectId[index]] = 1.0f + index * 0.5f;
+        }
+    }
+
 	protected void GameLoadContent()
     {
         // The aspect ratio comes from the adapter's current display mode, not from the back
