@@ -80,8 +80,5 @@ namespace Microsoft.Xna.Framework.Audio
     public class AudioListener
     {
         public Vector3 Position { get; set; }
-        public Vector3 Forward { get; set; } = Vector3.Forward;
-        public Vector3 Up { get; set; } = Vector3.Up;
-        public Vector3 Velocity { get; set; }
     }
 }

@@ -19,14 +19,12 @@ namespace Microsoft.Xna.Framework
 
     public class GameTime
     {
-        internal GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+        internal GameTime(TimeSpan elapsedGameTime)
         {
-            TotalGameTime = totalGameTime;
             ElapsedGameTime = elapsedGameTime;
         }
 
         public TimeSpan ElapsedGameTime { get; }
-        public TimeSpan TotalGameTime { get; }
     }
 
     public interface IGameComponent
@@ -102,7 +100,7 @@ namespace Microsoft.Xna.Framework
                 if (line == null)
                     break;
                 GamePad.PlayerOne = GamePadState.Parse(line);
-                var gameTime = new GameTime(FrameTime * frame, FrameTime);
+                var gameTime = new GameTime(FrameTime);
                 Update(gameTime);
                 Draw(gameTime);
 

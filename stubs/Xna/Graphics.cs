@@ -98,13 +98,12 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
+    // The desktop's mode: 1280x720.
     public sealed class DisplayMode
     {
-        internal DisplayMode(int width, int height) { Width = width; Height = height; }
+        internal DisplayMode() { }
 
-        public int Width { get; }
-        public int Height { get; }
-        public float AspectRatio => (float)Width / Height;
+        public float AspectRatio => 1280f / 720f;
     }
 
     public sealed class GraphicsAdapter
@@ -113,7 +112,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public static GraphicsAdapter DefaultAdapter { get; } = new GraphicsAdapter();
 
-        public DisplayMode CurrentDisplayMode { get; } = new DisplayMode(1280, 720);
+        public DisplayMode CurrentDisplayMode { get; } = new DisplayMode();
     }
 
     public struct VertexElement
@@ -189,36 +188,26 @@ namespace Microsoft.Xna.Framework.Graphics
         internal TextureCube() { }
     }
 
+    // Takes any value and keeps none: nothing reads it back.
     public sealed class EffectParameter
     {
-        // The last value set; nothing reads it.
-        internal object Value;
-
         internal EffectParameter() { }
 
-        public void SetValue(bool value) => Value = value;
-        public void SetValue(int value) => Value = value;
-        public void SetValue(float value) => Value = value;
-        public void SetValue(Vector3 value) => Value = value;
-        public void SetValue(Matrix value) => Value = value;
-        public void SetValue(Texture value) => Value = value;
+        public void SetValue(bool value) { }
+        public void SetValue(int value) { }
+        public void SetValue(float value) { }
+        public void SetValue(Vector3 value) { }
+        public void SetValue(Matrix value) { }
+        public void SetValue(Texture value) { }
     }
 
     public sealed class EffectParameterCollection
     {
-        internal readonly Dictionary<string, EffectParameter> Items = new Dictionary<string, EffectParameter>();
+        private readonly EffectParameter parameter = new EffectParameter();
 
         internal EffectParameterCollection() { }
 
-        public EffectParameter this[string name]
-        {
-            get
-            {
-                if (!Items.TryGetValue(name, out EffectParameter parameter))
-                    Items[name] = parameter = new EffectParameter();
-                return parameter;
-            }
-        }
+        public EffectParameter this[string name] => parameter;
     }
 
     public sealed class EffectPass
@@ -248,13 +237,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public EffectParameterCollection Parameters { get; } = new EffectParameterCollection();
         public EffectTechnique CurrentTechnique { get; } = new EffectTechnique();
 
-        public Effect Clone(GraphicsDevice device)
-        {
-            var clone = new Effect();
-            foreach (KeyValuePair<string, EffectParameter> item in Parameters.Items)
-                clone.Parameters[item.Key].Value = item.Value.Value;
-            return clone;
-        }
+        public Effect Clone(GraphicsDevice device) => new Effect();
 
         public void Begin() { }
         public void End() { }
