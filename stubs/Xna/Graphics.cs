@@ -15,14 +15,11 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SaveStateMode { SaveState }
     public enum SpriteEffects { None }
 
+    // The whole back buffer, depth 0 to 1.
     public struct Viewport
     {
-        public int X { get; set; }
-        public int Y { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-        public float MinDepth { get; set; }
-        public float MaxDepth { get; set; }
 
         public Vector3 Project(Vector3 source, Matrix projection, Matrix view, Matrix world)
         {
@@ -30,9 +27,8 @@ namespace Microsoft.Xna.Framework.Graphics
             Vector3 v = Vector3.Transform(source, matrix);
             float w = source.X * matrix.M14 + source.Y * matrix.M24 + source.Z * matrix.M34 + matrix.M44;
             v = v / w;
-            v.X = (v.X + 1f) * 0.5f * Width + X;
-            v.Y = (1f - v.Y) * 0.5f * Height + Y;
-            v.Z = v.Z * (MaxDepth - MinDepth) + MinDepth;
+            v.X = (v.X + 1f) * 0.5f * Width;
+            v.Y = (1f - v.Y) * 0.5f * Height;
             return v;
         }
     }
@@ -73,7 +69,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         internal GraphicsDevice(int width, int height)
         {
-            Viewport = new Viewport { Width = width, Height = height, MinDepth = 0f, MaxDepth = 1f };
+            Viewport = new Viewport { Width = width, Height = height };
         }
 
         public Viewport Viewport { get; }
