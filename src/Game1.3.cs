@@ -901,10 +901,18 @@ namespace FuelDepot
                 {
                     StorageContainer container = SaveGameDevice.OpenContainer("FuelDepot");
                     string fn = Path.Combine(container.Path, "fuelgame.sav");
-                    FileStream fs1 = File.Open(fn, FileMode.Create);
-                    XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
-                    serializer.Serialize(fs1, LoadGameData);
-                    fs1.Close();
+                    // A save that can't be written is dropped; the program is leaving.
+                    try
+                    {
+                        using (FileStream fs1 = File.Open(fn, FileMode.Create))
+                        {
+                            XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
+                            serializer.Serialize(fs1, LoadGameData);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
                     container.Dispose();
                 }
             }
@@ -950,10 +958,11 @@ namespace FuelDepot
                 string fn = Path.Combine(container.Path, "fuelgame.sav");
                 try
                 {
-                    FileStream fs = File.Open(fn, FileMode.Open);
-                    XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
-                    LoadGameData = (SaveGameData)serializer.Deserialize(fs);
-                    fs.Close();
+                    using (FileStream fs = File.Open(fn, FileMode.Open))
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
+                        LoadGameData = (SaveGameData)serializer.Deserialize(fs);
+                    }
                     if (LoadGameData.Names == null || LoadGameData.Scores == null)
                     {
                         GameInitializeScores();

@@ -19,10 +19,11 @@ namespace FuelDepot
             Vector3 offset = Vector3.Zero;
             Vector3 target = Vector3.Zero;
             // These counters restart at zero because they are recounted from visible enemies
-            // below. EnemyGunstarCount is not reset here, so it keeps growing across frames.
+            // below.
             EnemyAttackCount = 0;
             EnemyRamCount = 0;
             EnemyTugCount = 0;
+            EnemyGunstarCount = 0;
             // thrustSize and offset are declared outside the loop and reused. An enemy whose model
             // matches none of the four branches keeps the previous enemy's thrust size.
             for (int enemy = 0; enemy < EnemyObjectMax; ++enemy)

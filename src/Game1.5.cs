@@ -708,9 +708,10 @@ namespace FuelDepot
                     // Construct billboard matrix
                     if ( BillboardSprites[x].bPlane )
                     {
-                        // Plane sprites keep a fixed world orientation from their rotation in
-                        // degrees. The other sprites turn to face the camera.
-                        matRotation = Matrix.CreateFromYawPitchRoll( MathHelper.ToRadians( BillboardSprites[x].Rotation.Y ), MathHelper.ToRadians( BillboardSprites[x].Rotation.X ), MathHelper.ToRadians( BillboardSprites[x].Rotation.Z ) );
+                        // Plane sprites keep a fixed world orientation from their yaw and pitch
+                        // in degrees; their Z rotation is the spin below. The other sprites turn
+                        // to face the camera.
+                        matRotation = Matrix.CreateFromYawPitchRoll( MathHelper.ToRadians( BillboardSprites[x].Rotation.Y ), MathHelper.ToRadians( BillboardSprites[x].Rotation.X ), 0.0f );
                         matRotation = matRotation * Matrix.CreateTranslation( BillboardSprites[x].Position );
                     }
                     else

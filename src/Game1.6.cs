@@ -163,8 +163,8 @@ namespace FuelDepot
                                 be.Parameters["DirectionalLightDir"].SetValue(SunDir);
                                 be.Parameters["AmbientLightColor"].SetValue(SunDirLight);
                             }
-                            mesh.Draw();
                         }
+                        mesh.Draw();
                     }
                     else
                     {
@@ -181,8 +181,8 @@ namespace FuelDepot
                             be.World = MS[mesh.ParentBone.Index] * GameObjects[b].w;
                             be.View = GameViewMatrix;
                             be.Projection = GameProjMatrix;
-                            mesh.Draw();
                         }
+                        mesh.Draw();
                     }
                 }
 

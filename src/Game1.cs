@@ -402,9 +402,8 @@ namespace FuelDepot
 
 	protected void GameLoadContent()
     {
-        // The aspect ratio comes from the adapter's current display mode, not from the back
-        // buffer.
-        float aspectRatio = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.AspectRatio;
+        // The aspect ratio comes from the back buffer that the scene is drawn to.
+        float aspectRatio = graphics.GraphicsDevice.Viewport.AspectRatio;
         // 45 degree field of view, near plane 10, far plane 100000. The sun at Z 40000 and planets
         // up to 15000 away stay inside the far plane. Raising the near plane reduces depth
         // fighting, but close objects get clipped.

@@ -20,6 +20,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public int Width { get; set; }
         public int Height { get; set; }
+        public float AspectRatio => (float)Width / Height;
 
         public Vector3 Project(Vector3 source, Matrix projection, Matrix view, Matrix world)
         {
@@ -92,23 +93,6 @@ namespace Microsoft.Xna.Framework.Graphics
             ScreenLog.Clear();
             screenLogSet.Clear();
         }
-    }
-
-    // The desktop's mode: 1280x720.
-    public sealed class DisplayMode
-    {
-        internal DisplayMode() { }
-
-        public float AspectRatio => 1280f / 720f;
-    }
-
-    public sealed class GraphicsAdapter
-    {
-        private GraphicsAdapter() { }
-
-        public static GraphicsAdapter DefaultAdapter { get; } = new GraphicsAdapter();
-
-        public DisplayMode CurrentDisplayMode { get; } = new DisplayMode();
     }
 
     public struct VertexElement
