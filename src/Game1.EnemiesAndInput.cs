@@ -74,10 +74,9 @@ namespace FuelDepot
                             // The stop radius grows with the enemy's own radius. Example: radius
                             // 10 gives (900 + 100) * 2 = 2000, a distance of about 44.7.
                             float stopDistSq = (900f + radius * radius) * 2f;
-                            // The slow zone is the stop zone scaled by CrateRadius, in squared
-                            // units. Between the two zones throttle ramps linearly in squared
-                            // distance.
-                            float slowDistSq = stopDistSq * CrateRadius;
+                            // The slow zone is the stop zone scaled by 40, in squared units.
+                            // Between the two zones throttle ramps linearly in squared distance.
+                            float slowDistSq = stopDistSq * 40f;
                             if (distSq < slowDistSq)
                             {
                                 throttle = distSq / slowDistSq;
@@ -153,8 +152,8 @@ namespace FuelDepot
                                             if (EnemyAttackFireDelay[enemy] <= 0f)
                                             {
                                                 EnemyAttackFireDelay[enemy] = (float)this.random.NextDouble() * 2f + 0.5f;
-                                                target.X += (float)(this.random.NextDouble() - 0.5) * CrateLostRange;
-                                                target.Z += (float)(this.random.NextDouble() - 0.5) * CrateLostRange;
+                                                target.X += (float)(this.random.NextDouble() - 0.5) * 12000f;
+                                                target.Z += (float)(this.random.NextDouble() - 0.5) * 12000f;
                                             }
                                         }
                                     }

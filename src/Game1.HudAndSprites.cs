@@ -65,9 +65,9 @@ namespace FuelDepot
             // only add jitter around the ship's axis.
             Vector3 offset = new Vector3( ( float )( random.NextDouble() - 0.5 ), ( float )( random.NextDouble() - 0.5 ), -0.5f );
             offset.Normalize();
-            // The jitter is scaled to the ship's radius times CrateRadius, then moved into world
-            // space by the ship's matrix.
-            offset *= ( radius * CrateRadius );
+            // The jitter is scaled to the ship's radius times 40, then moved into world space by
+            // the ship's matrix.
+            offset *= ( radius * 40.0f );
             Matrix world = GameObjectWorldGet( object_id );
 
             GameParticleSystemParticleAdd( ShipTrailParticleId, Vector3.Transform( offset, world ), Vector3.Zero, Color.White, thrust, 0 );
@@ -402,14 +402,14 @@ namespace FuelDepot
                     icon = 0;
 
                 // Counters are positioned relative to the right edge of the viewport.
-                px = graphics.GraphicsDevice.Viewport.Width - ScreenSpriteMax;
+                px = graphics.GraphicsDevice.Viewport.Width - 64;
                 py = 32;
 
                 // Pickup type 3 blinks the score. It is drawn only on frames where the scaled
-                // timer modulo TextLineMax is below 25.
+                // timer modulo 50 is below 25.
                 if ( PickupContents == 3 && PickupContentsTimer > 0 )
                 {
-                    if ( ( int )( PickupContentsTimer * 100 ) % TextLineMax < 25 )
+                    if ( ( int )( PickupContentsTimer * 100 ) % 50 < 25 )
                     {
                         GamePrintString( LargeFontId, 32, py, color, "{0}", PlayerScore );
                     }
@@ -525,7 +525,7 @@ namespace FuelDepot
                     {
                         // Flashes the icon of the ammo type just picked up, using the same blink
                         // rule as the score.
-                        if ( ( int )( PickupContentsTimer * 100 ) % TextLineMax < 25 )
+                        if ( ( int )( PickupContentsTimer * 100 ) % 50 < 25 )
                         {
                             if ( PickupContents == 0 )
                             {
@@ -654,16 +654,16 @@ namespace FuelDepot
                                 Position.Normalize();
                                 if ( GameObjects[i].model_id == EnemyAttackModelId )
                                 {
-                                    GameObjectPositionSet( i, Position * CrateLostRange );
+                                    GameObjectPositionSet( i, Position * 12000.0f );
                                 }
                                 else if ( GameObjects[i].model_id == EnemyTugModelId )
                                 {
-                                    // Tugs start 2000 units beyond the crate-lost range.
-                                    GameObjectPositionSet( i, Position * ( CrateLostRange + 2000 ) );
+                                    // Tugs start 2000 units further out than attackers.
+                                    GameObjectPositionSet( i, Position * 14000.0f );
                                 }
                                 else
                                 {
-                                    GameObjectPositionSet( i, Position * RailRange );
+                                    GameObjectPositionSet( i, Position * 10000.0f );
                                 }
                                 GameAudioPlayCue3D( EnemyThrustLoop[GameUpdateEnemyGet( i )], i );
                                 GameObjectShow( i, true );

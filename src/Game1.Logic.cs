@@ -303,7 +303,7 @@ namespace FuelDepot
                                 Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalMilliseconds + (((float)i / (float)GameRules.Length)))) * 255);
                                 Color scolor = new Color(r, 0, b);
                                 GamePrintString(-1, (int)cy, scolor, "{0}", GameRules[i]);
-                                cy += PlayerRadius * relativeScaleY;
+                                cy += 32 * relativeScaleY;
                             }
                             cy += 10 * relativeScaleY;
                             // This is a scrolling window of five items. It starts two items above
@@ -320,9 +320,8 @@ namespace FuelDepot
                                     if(i != 1 || bcont == true)
                                     {
                                         // Each step away from the selection lowers the alpha by
-                                        // 80, down to a floor of ScreenSpriteMax. For example,
-                                        // 255, 175, 95.
-                                        Byte a = (Byte)(Math.Max(255 - (Math.Abs(LogicMenuSelection - i) * 80), ScreenSpriteMax));
+                                        // 80, down to a floor of 64. For example, 255, 175, 95.
+                                        Byte a = (Byte)(Math.Max(255 - (Math.Abs(LogicMenuSelection - i) * 80), 64));
                                         Color scolor;
                                         if (LogicMenuSelection == i)
                                         {
@@ -334,7 +333,7 @@ namespace FuelDepot
                                             GamePrintString(-1, (int)cy, scolor, "{0} [Wave: {1}]", LogicMenu[i], LoadGameData.GameWave);
                                         else
                                         GamePrintString(-1, (int)cy, scolor, "{0}", LogicMenu[i]);
-                                        cy += CrateRadius * relativeScaleY;
+                                        cy += 40 * relativeScaleY;
                                     }
                                 }
                             }

@@ -22,7 +22,6 @@ namespace FuelDepot
     protected const float CrateRadius = 40.0f;
     protected const float CrateLostRange = 12000.0f;
     protected const float NukeRadius = 64.0f;
-    protected const float RailRange = 10000.0f;
     protected const int RailParticles = 200;
     protected const float RocketSpeed = 30.0f;
     protected const float EnemyAttackFireRange = 3000.0f;
@@ -548,7 +547,7 @@ namespace FuelDepot
         GameObjectPositionSet(PlayerObjectId, new Vector3(0.0f, 0.0f, 0.0f));
         GameObjectRadiusSet(PlayerObjectId, PlayerRadius );
 
-        PlayerShipThrustId[0] = GameBillboardSpriteAdd("FuelDepot/Effects/dotblue" , Vector3.Zero , EnemyTugThrustSize );
+        PlayerShipThrustId[0] = GameBillboardSpriteAdd("FuelDepot/Effects/dotblue" , Vector3.Zero , 24.0f );
         GameBillboardSpriteShow(PlayerShipThrustId[0], false );
         PlayerShipThrustId[1] = GameBillboardSpriteAdd("FuelDepot/Effects/dotblue" , Vector3.Zero , 20.0f );
         GameBillboardSpriteShow(PlayerShipThrustId[ 1 ] , false );
@@ -646,10 +645,10 @@ namespace FuelDepot
 
         for ( index = 0 ; index < 4 ; ++index )
         {
-            // Index 0 gets radius 5 + CrateRadius, index 1 gets 10 + CrateRadius, and so on. Case
-            // 3 overrides this with 25. The value is used as a uniform scale, not a collision
-            // radius; the planets are added with radius 0.
-            float radius = (float)( index + 1 ) * 5.0f + CrateRadius;
+            // Index 0 gets radius 45, index 1 gets 50, and so on. Case 3 overrides this with 25.
+            // The value is used as a uniform scale, not a collision radius; the planets are added
+            // with radius 0.
+            float radius = (float)( index + 1 ) * 5.0f + 40.0f;
             float planet_depth = -1000.0f;
 
             switch ( index )
@@ -672,7 +671,7 @@ namespace FuelDepot
                     
                 case 3:
                     PlanetObjectId[ index ] = GameObjectAdd( LavaModelId , 0.0f );
-                    GameObjectPositionSet( PlanetObjectId[ index ] , new Vector3( -15000.0f , planet_depth , RailRange ) );
+                    GameObjectPositionSet( PlanetObjectId[ index ] , new Vector3( -15000.0f , planet_depth , 10000.0f ) );
                     radius = 25.0f;
                     break;
             }
@@ -691,14 +690,14 @@ namespace FuelDepot
 
         ExplosionParticleId = GameParticleSystemAdd( 8192 , 16.0f , "FuelDepot/Effects/candle" , false , Blend.One );
         PickupParticleId = GameParticleSystemAdd( 256 , 32.0f , "FuelDepot/Effects/greena" , false , Blend.InverseSourceAlpha );
-        ProjectileParticleId = GameParticleSystemAdd( 256 , PlayerRadius , "FuelDepot/Effects/candle" , false , Blend.One );
+        ProjectileParticleId = GameParticleSystemAdd( 256 , 32.0f , "FuelDepot/Effects/candle" , false , Blend.One );
         ProjectileTrailParticleId = GameParticleSystemAdd( 4096 , 32.0f , "FuelDepot/Effects/candle" , false , Blend.One );
-        RailParticleId = GameParticleSystemAdd( 1024 , EnemyTugThrustSize , "FuelDepot/Effects/dotblue" , false , Blend.One );
+        RailParticleId = GameParticleSystemAdd( 1024 , 24.0f , "FuelDepot/Effects/dotblue" , false , Blend.One );
         ShipTrailParticleId = GameParticleSystemAdd( 1024 , 6.0f , "FuelDepot/Effects/dotblue" , false , Blend.InverseSourceAlpha );
-        StarParticleId = GameParticleSystemAdd( 1024 , PlayerSpeed , "FuelDepot/Effects/candle" , true , Blend.InverseSourceAlpha );
-        StarParticleId2 = GameParticleSystemAdd( 1024 , PlayerSpeed , "FuelDepot/Effects/bluea" , true , Blend.InverseSourceAlpha );
+        StarParticleId = GameParticleSystemAdd( 1024 , 25.0f , "FuelDepot/Effects/candle" , true , Blend.InverseSourceAlpha );
+        StarParticleId2 = GameParticleSystemAdd( 1024 , 25.0f , "FuelDepot/Effects/bluea" , true , Blend.InverseSourceAlpha );
         StarParticleId3 = GameParticleSystemAdd( 1024 , 8.0f , "FuelDepot/Effects/flare8" , true , Blend.InverseSourceAlpha );
-        VortexParticleId = GameParticleSystemAdd( 2048 , NukeRadius , "FuelDepot/Effects/greena" , false , Blend.One );
+        VortexParticleId = GameParticleSystemAdd( 2048 , 64.0f , "FuelDepot/Effects/greena" , false , Blend.One );
 
         #endregion
 
