@@ -495,7 +495,7 @@ namespace FuelDepot
                     // While any crate is being towed, the warning and normal crate icons swap
                     // whenever |sin| rises above 0.8. This overrides the choice made in the loop
                     // above.
-                    if ( Math.Abs( Math.Sin( ( GameEngineTotalMilliseconds * 4 ) ) ) > 0.8 )
+                    if ( Math.Abs( Math.Sin( ( GameEngineTotalSeconds * 4 ) ) ) > 0.8 )
                     {
                         GameScreenSpriteShow( CrateWarningIconId, false );
                         GameScreenSpriteShow( CrateIconId, true );
@@ -576,7 +576,7 @@ namespace FuelDepot
                     }
 
                     // The remaining count blinks. It is hidden whenever |sin| is 0.75 or more.
-                    float tick = ( float )Math.Abs( Math.Sin( ( GameEngineTotalMilliseconds * 4 ) ) );
+                    float tick = ( float )Math.Abs( Math.Sin( ( GameEngineTotalSeconds * 4 ) ) );
 
                     if ( tick < 0.75f )
                     {

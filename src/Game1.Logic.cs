@@ -19,7 +19,7 @@ namespace FuelDepot
         //Update/Logic
         protected void GameUpdateLogic(float delta)
         {
-            GameEngineTotalMilliseconds += delta;
+            GameEngineTotalSeconds += delta;
             // There are four planets, each spinning faster than the one before it, in proportion
             // to its index plus 1.
             for (int i = 0; i < 4; i++)
@@ -32,10 +32,10 @@ namespace FuelDepot
                         if (j != i)
                         {
                             // The other three planets orbit only while the loop is on the index
-                            // holding Venus. The angle is in degrees, so at 10000 ms the planets
+                            // holding Venus. The angle is in degrees, so at 10000 s the planets
                             // at index 0 and 1 sit at 1 degree and the one at index 2 at 0.5
                             // degrees. Index 0 is never divided, which avoids a division by zero.
-                            float angle = GameEngineTotalMilliseconds * 0.0001f;
+                            float angle = GameEngineTotalSeconds * 0.0001f;
                             if (j != 0)
                                 angle /= j;
                             Matrix transform =
@@ -55,7 +55,7 @@ namespace FuelDepot
                     GameObjectRotationAdd(PickupObjectId[i], Vector3.Up * 45 * delta);
                     GameBillboardSpriteRotationAdd(PickupGlowId[i], Vector3.Forward * 45 * delta);
                     // The glow size pulses between 96 and 160.
-                    GameBillboardSpriteSizeSet(PickupGlowId[i], 96 + (float)(Math.Abs(Math.Sin(GameEngineTotalMilliseconds * 2) * 64)));
+                    GameBillboardSpriteSizeSet(PickupGlowId[i], 96 + (float)(Math.Abs(Math.Sin(GameEngineTotalSeconds * 2) * 64)));
                 }
             }
             GameBillboardSpriteRotationAdd(SunFlareSpriteId, Vector3.Forward * 10 * delta);
@@ -108,7 +108,7 @@ namespace FuelDepot
                     {
                         // In the tutorial the camera circles the target at half the normal
                         // distance instead of following its heading.
-                        camtransform = Matrix.CreateRotationY((GameEngineTotalMilliseconds) / 2);
+                        camtransform = Matrix.CreateRotationY((GameEngineTotalSeconds) / 2);
                         campos /= 2;
                     }
                     else
@@ -190,7 +190,7 @@ namespace FuelDepot
                     if (!bActivePlayer)
                     {
                         // This blinks the prompt. It is hidden whenever |sin| is 0.3 or less.
-                        if (Math.Abs(Math.Sin(GameEngineTotalMilliseconds)) > 0.3f)
+                        if (Math.Abs(Math.Sin(GameEngineTotalSeconds)) > 0.3f)
                             GamePrintString(-1, graphics.GraphicsDevice.Viewport.Height / 2 + 128, Color.White, "- PRESS START -");
                     }
                     else if (!bSaveGameDevice && !bNoStorageDevice)
@@ -269,8 +269,8 @@ namespace FuelDepot
                             // Only the top four of the six stored scores are shown.
                             for (int i = 0; i < 4; i++)
                             {
-                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalMilliseconds + (i / 6f))) * 255);
-                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalMilliseconds + (i / 6f))) * 255);
+                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalSeconds + (i / 6f))) * 255);
+                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalSeconds + (i / 6f))) * 255);
                                 Color scolor = new Color(r, 0, b);
                                 GamePrintString(-1, (int)cy, scolor, "{0}", LoadGameData.Scores[i]);
                                 cy += 35;
@@ -299,8 +299,8 @@ namespace FuelDepot
                             cy = (bpos.Y + (br.Y * bs.Y) / 2) + 32;
                             for (int i = 0; i < GameRules.Length; i++)
                             {
-                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalMilliseconds + (((float)i / (float)GameRules.Length)))) * 255);
-                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalMilliseconds + (((float)i / (float)GameRules.Length)))) * 255);
+                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalSeconds + (((float)i / (float)GameRules.Length)))) * 255);
+                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalSeconds + (((float)i / (float)GameRules.Length)))) * 255);
                                 Color scolor = new Color(r, 0, b);
                                 GamePrintString(-1, (int)cy, scolor, "{0}", GameRules[i]);
                                 cy += 32 * relativeScaleY;
@@ -665,7 +665,7 @@ namespace FuelDepot
             {
                 if (i > 0)
                 {
-                    float alpha1 = (float)(Math.Abs(Math.Sin(GameEngineTotalMilliseconds * i)));
+                    float alpha1 = (float)(Math.Abs(Math.Sin(GameEngineTotalSeconds * i)));
                     GameScreenSpriteAlphaSet(TitleSpriteId[i], 1 - alpha1);
                 }
                 GameScreenSpritePositionSet(TitleSpriteId[i], pos);

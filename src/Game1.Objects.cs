@@ -705,7 +705,7 @@ namespace FuelDepot
             Vector3 object_pos = Vector3.Zero;
             Vector3 projectile_trail_vel = Vector3.Zero;
             Color p_color;
-            int object_id;
+            int enemy;
             float object_rad;
 
             // This count is rebuilt from scratch every frame by counting the projectiles tagged
@@ -812,14 +812,14 @@ namespace FuelDepot
                                     {
                                         // -1 means j is not an enemy. In that case an explosion is
                                         // spawned at that object instead of a kill with scoring.
-                                        object_id = GameUpdateEnemyGet(j);
-                                        if (object_id != -1)
+                                        enemy = GameUpdateEnemyGet(j);
+                                        if (enemy != -1)
                                         {
-                                            GameUpdateEnemyKill(j, object_id, tag_id);
+                                            GameUpdateEnemyKill(j, enemy, tag_id);
                                         }
                                         else
                                         {
-                                            GameExplosionAdd(j, object_id);
+                                            GameExplosionAdd(j, enemy);
                                         }
                                         // The projectile in slot i is replaced by the last
                                         // projectile, which was tested already.

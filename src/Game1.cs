@@ -69,7 +69,7 @@ namespace FuelDepot
     protected Effect BumpDirectionalLightEffect;
     protected Effect SkySphereEffect;
     protected TextureCube SkyCubeTexture;
-    protected float GameEngineTotalMilliseconds;
+    protected float GameEngineTotalSeconds;
 
     // text lines, printed each frame
     protected string[] TextLine = new string[TextLineMax];
