@@ -42,7 +42,6 @@ namespace FuelDepot
                     Matrix world = GameObjectWorldGet(objectId);
                     Vector3 position = GameObjectPositionGet(objectId);
                     float radius = GameObjectRadiusGet(objectId);
-                    float fireRange = EnemyAttackFireRange;
                     if (modelId == EnemyAttackModelId)
                     {
                         thrustSize = 32f;
@@ -109,9 +108,9 @@ namespace FuelDepot
                                 else
                                     target = playerPos;
                                 toTarget = target - position;
-                                // fireRange is compared with the unnormalised vector, so this
+                                // The fire range is compared with the unnormalised vector, so this
                                 // measures true distance to the led aim point.
-                                if (toTarget.Length() < fireRange)
+                                if (toTarget.Length() < EnemyAttackFireRange)
                                 {
                                     if (modelId == EnemyGunstarModelId)
                                     {
@@ -733,8 +732,7 @@ namespace FuelDepot
                 GameViewPos -= viewMove;
                 GameViewRot -= look;
                 Matrix viewRotation = Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(GameViewRot.Y), MathHelper.ToRadians(GameViewRot.X), MathHelper.ToRadians(GameViewRot.Z));
-                Vector3 forward = Vector3.Forward;
-                Vector3 viewForward = Vector3.TransformNormal(forward, viewRotation);
+                Vector3 viewForward = Vector3.TransformNormal(Vector3.Forward, viewRotation);
                 GameViewMatrix = Matrix.CreateLookAt(GameViewPos, GameViewPos + viewForward, Vector3.Up);
             }
             else if (GameState == GState.Over)

@@ -103,7 +103,7 @@ namespace FuelDepot
             // MinDist is a squared distance. 200*200*100 = 4,000,000, so only targets more than
             // 2000 units from the player get a marker.
             float
-                MinDist = ( float )200 * 200 * 100;
+                MinDist = 200 * 200 * 100;
 
             Vector3
                 PlayerPosition;
@@ -134,7 +134,7 @@ namespace FuelDepot
                         {
                             // Ranks targets by horizontal pixel distance from the centre of the
                             // screen, not by world distance.
-                            x = Math.Abs( ( float )( graphics.GraphicsDevice.Viewport.Width / 2f ) - ScreenPos.X );
+                            x = Math.Abs( graphics.GraphicsDevice.Viewport.Width / 2f - ScreenPos.X );
 
                             // Inserts into a sorted list of five. Worse entries shift down one
                             // slot, and the last one drops off. A target that is worse than all
@@ -210,7 +210,7 @@ namespace FuelDepot
             }
 
             // 200*100*50 = 1,000,000, so evading ships are marked beyond 1000 units.
-            MinDist = ( float )200 * 100 * 50;
+            MinDist = 200 * 100 * 50;
             // Evade ships position on window
             for ( i = 0; i < EnemyObjectMax; i++ )
             {
@@ -225,7 +225,7 @@ namespace FuelDepot
                         ScreenPos = GameMathWorldToScreen( NodePosition );
                         if ( ScreenPos.Z < 1 )
                         {
-                            x = Math.Abs( ( float )( graphics.GraphicsDevice.Viewport.Width / 2f ) - ScreenPos.X );
+                            x = Math.Abs( graphics.GraphicsDevice.Viewport.Width / 2f - ScreenPos.X );
 
                             for ( n = 0; n < 5; n++ )
                             {
@@ -270,7 +270,7 @@ namespace FuelDepot
             }
 
             // Pickups position on window
-            MinDist = ( float )200 * 200 * 100;
+            MinDist = 200 * 200 * 100;
             for ( i = 0; i < 2; i++ )
             {
                 if ( GameObjectVisible( PickupObjectId[i] ) )
@@ -284,7 +284,7 @@ namespace FuelDepot
                         ScreenPos = GameMathWorldToScreen( NodePosition );
                         if ( ScreenPos.Z < 1 )
                         {
-                            x = Math.Abs( ( float )( graphics.GraphicsDevice.Viewport.Width / 2f ) - ScreenPos.X );
+                            x = Math.Abs( graphics.GraphicsDevice.Viewport.Width / 2f - ScreenPos.X );
 
                             for ( n = 0; n < 5; n++ )
                             {
@@ -331,7 +331,7 @@ namespace FuelDepot
             if ( CrateLostCount >= 5 )
             {
                 // Landed crates position on window
-                MinDist = ( float )250 * 250 * 100;
+                MinDist = 250 * 250 * 100;
                 for ( i = 0; i < 10; i++ )
                 {
                     if ( GameObjectVisible( CrateObjectId[i] ) )
@@ -345,7 +345,7 @@ namespace FuelDepot
                             ScreenPos = GameMathWorldToScreen( NodePosition );
                             if ( ScreenPos.Z < 1 )
                             {
-                                x = Math.Abs( ( float )( graphics.GraphicsDevice.Viewport.Width / 2f ) - ScreenPos.X );
+                                x = Math.Abs( graphics.GraphicsDevice.Viewport.Width / 2f - ScreenPos.X );
 
                                 for ( n = 0; n < 5; n++ )
                                 {
@@ -431,7 +431,7 @@ namespace FuelDepot
                 // The bar is cropped in proportion to kills. For example, 12 of 40 kills on a 200
                 // px fill shows 60 px. Screen sprites are centred on their full texture width, so
                 // the crop grows from the box's left edge.
-                x = Size.X * ( ( float )EnemyKillCount / ( float )EnemyKillTotal );
+                x = Size.X * ( ( float )EnemyKillCount / EnemyKillTotal );
                 GameScreenSpriteRectangleSet( LevelFillSpriteId, 0, 0, ( int )x, ( int )Size.Y );
                 GameScreenSpriteShow( LevelFillSpriteId, true );
 
@@ -550,7 +550,7 @@ namespace FuelDepot
                     Vector2 overall;
                     overall = GameScreenSpriteImageSize( EnemyAttackSpriteId );
 
-                    Position.X = ( float )( ( graphics.GraphicsDevice.Viewport.Width / 2 ) - ( overall.X / 3 ) ) + 32;
+                    Position.X = ( ( graphics.GraphicsDevice.Viewport.Width / 2 ) - ( overall.X / 3 ) ) + 32;
                     Position.Y = 135;
 
                     if ( EnemyAttackCount > 0 )
@@ -727,7 +727,7 @@ namespace FuelDepot
                     graphics.GraphicsDevice.RenderState.DestinationBlend = BillboardSprites[x].BlendMode;
 
                     // Setup effect parameters
-                    BillboardSpriteEffect.Alpha = ( ( float )BillboardSprites[x].Color.A / 255.0f );
+                    BillboardSpriteEffect.Alpha = ( BillboardSprites[x].Color.A / 255.0f );
                     BillboardSpriteEffect.World = matWorld;
                     BillboardSpriteEffect.Texture = BillboardSprites[x].Texture;
 

@@ -151,10 +151,9 @@ namespace FuelDepot
             Vector2 bpos = GameScreenSpritePositionGet(TitleSpriteId[0]);
             Vector2 br = GameScreenSpriteImageSize(TitleSpriteId[0]);
             Vector2 bs = GameScreenSpriteScaleGet(TitleSpriteId[0]);
-            Viewport port = graphics.GraphicsDevice.Viewport;
             // Vertical spacing is scaled against a 720-line screen, so at 480 lines it is two
             // thirds.
-            float relativeScaleY = (port.Height/ 720f);
+            float relativeScaleY = (viewport.Height/ 720f);
             switch (LogicMenuState)
             {
                 case 0:
@@ -256,8 +255,7 @@ namespace FuelDepot
                         }
                         else if (bHighScores)
                         {
-                            Viewport scoreport = graphics.GraphicsDevice.Viewport;
-                            if (scoreport.Height < 720)
+                            if (viewport.Height < 720)
                             {
                                 GameScreenSpriteShow(TitleSpriteId[0], false);
                                 GameScreenSpriteShow(TitleSpriteId[1], false);
@@ -299,8 +297,8 @@ namespace FuelDepot
                             cy = (bpos.Y + (br.Y * bs.Y) / 2) + 32;
                             for (int i = 0; i < GameRules.Length; i++)
                             {
-                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalSeconds + (((float)i / (float)GameRules.Length)))) * 255);
-                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalSeconds + (((float)i / (float)GameRules.Length)))) * 255);
+                                Byte r = (Byte)(Math.Abs(Math.Sin(GameEngineTotalSeconds + (((float)i / GameRules.Length)))) * 255);
+                                Byte b = (Byte)(Math.Abs(Math.Cos(GameEngineTotalSeconds + (((float)i / GameRules.Length)))) * 255);
                                 Color scolor = new Color(r, 0, b);
                                 GamePrintString(-1, (int)cy, scolor, "{0}", GameRules[i]);
                                 cy += 32 * relativeScaleY;

@@ -597,11 +597,9 @@ namespace FuelDepot
             // If the source and destination are the same point, normalising gives NaN.
             v.Normalize();
 
-            Vector3 s = v * speed;
-
             // The projectile's tag stores the shooter's object id, which is used for ignoring the
             // owner and crediting hits. The projectile lasts 3 seconds.
-            GameParticleSystemParticleAdd(ProjectileParticleId, src_pos, s, Color.White, 3.0f, owner_id);
+            GameParticleSystemParticleAdd(ProjectileParticleId, src_pos, v * speed, Color.White, 3.0f, owner_id);
 
             if (owner_id == PlayerObjectId)
             {

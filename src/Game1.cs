@@ -331,7 +331,7 @@ namespace FuelDepot
             // the pods go back on their ring
             for (index = 0; index < 10; ++index)
             {
-                float angle = (float)index * 36.0f;
+                float angle = index * 36.0f;
                 GameObjectPositionSet(CrateObjectId[index], new Vector3((float)Math.Sin(MathHelper.ToRadians(angle)) * 500.0f, 0.0f, (float)Math.Cos(MathHelper.ToRadians(angle)) * 500.0f));
                 GameObjectRotationSet(CrateObjectId[index], new Vector3(0.0f, angle, 0.0f));
                 GamePhysicsVelocitySet(CrateObjectId[index], Vector3.Zero);
@@ -487,7 +487,7 @@ namespace FuelDepot
         EnemyAttackSpriteId = GameScreenSpriteAdd("FuelDepot/Textures/Attack_01", Vector2.Zero, 1.0f);
         // The HUD art is laid out for 1280x720 and scaled per axis to the viewport. For example, a
         // 1920x1080 viewport gives a scale of 1.5, 1.5.
-        GameScreenSpriteScaleSet(EnemyAttackSpriteId, new Vector2((float)graphics.GraphicsDevice.Viewport.Width/1280.0f, (float)graphics.GraphicsDevice.Viewport.Height/720.0f));
+        GameScreenSpriteScaleSet(EnemyAttackSpriteId, new Vector2(graphics.GraphicsDevice.Viewport.Width/1280.0f, graphics.GraphicsDevice.Viewport.Height/720.0f));
 
         #endregion
 
@@ -496,7 +496,7 @@ namespace FuelDepot
         EnemyRamModelId = GameModelAdd("FuelDepot/Models/Quad Attack/Quad Attack_01");
 
         EnemyRamSpriteId = GameScreenSpriteAdd("FuelDepot/Textures/Quad Attack_01", Vector2.Zero, 1.0f);
-        GameScreenSpriteScaleSet(EnemyRamSpriteId, new Vector2((float)graphics.GraphicsDevice.Viewport.Width/1280.0f, (float)graphics.GraphicsDevice.Viewport.Height/720.0f));
+        GameScreenSpriteScaleSet(EnemyRamSpriteId, new Vector2(graphics.GraphicsDevice.Viewport.Width/1280.0f, graphics.GraphicsDevice.Viewport.Height/720.0f));
 
         #endregion
 
@@ -507,7 +507,7 @@ namespace FuelDepot
         GameModelAddEffect(EnemyTugModelId, "FuelDepot/Models/Flying Saucer/saucer_nrm", 1.0f, true);
         
         EnemyTugSpriteId = GameScreenSpriteAdd("FuelDepot/Textures/Flying Saucer_01", Vector2.Zero, 1.0f);
-        GameScreenSpriteScaleSet(EnemyTugSpriteId, new Vector2((float)graphics.GraphicsDevice.Viewport.Width/1280.0f, (float)graphics.GraphicsDevice.Viewport.Height/720.0f));
+        GameScreenSpriteScaleSet(EnemyTugSpriteId, new Vector2(graphics.GraphicsDevice.Viewport.Width/1280.0f, graphics.GraphicsDevice.Viewport.Height/720.0f));
 
         #endregion
 
@@ -569,7 +569,7 @@ namespace FuelDepot
 
             // distribute the crates in a circle
 
-            angle = ( (float)index / 10.0f ) * 360.0f;
+            angle = ( index / 10.0f ) * 360.0f;
             pos_x = (float)Math.Sin(MathHelper.ToRadians(angle)) * 500.0f;
             pos_z = (float)Math.Cos(MathHelper.ToRadians(angle)) * 500.0f;
 
@@ -648,7 +648,7 @@ namespace FuelDepot
             // Index 0 gets radius 45, index 1 gets 50, and so on. Case 3 overrides this with 25.
             // The value is used as a uniform scale, not a collision radius; the planets are added
             // with radius 0.
-            float radius = (float)( index + 1 ) * 5.0f + 40.0f;
+            float radius = ( index + 1 ) * 5.0f + 40.0f;
             float planet_depth = -1000.0f;
 
             switch ( index )
@@ -736,7 +736,7 @@ namespace FuelDepot
             // side. For example, a 1280 wide viewport and a 1024 wide image give 1216 / 1024 =
             // 1.1875. Y scale follows the 720 line layout, so the aspect ratio of the image is not
             // kept.
-            Vector2 scale = new Vector2((float)(graphics.GraphicsDevice.Viewport.Width - 64) / (float)img_size.X, (float)graphics.GraphicsDevice.Viewport.Height / 720.0f);
+            Vector2 scale = new Vector2((graphics.GraphicsDevice.Viewport.Width - 64) / img_size.X, graphics.GraphicsDevice.Viewport.Height / 720.0f);
 
             GameScreenSpriteScaleSet(TitleSpriteId[index], scale);
 
@@ -904,15 +904,14 @@ namespace FuelDepot
 
     protected float GameBillboardSpriteAlphaGet(int sprite_id)
     {
-        float alpha = (float)BillboardSprites[sprite_id].Color.A / 255.0f;
-        return alpha;
+        return BillboardSprites[sprite_id].Color.A / 255.0f;
     }
 
     protected void GameBillboardSpriteAlphaSet(int sprite_id, float alpha)
     {
         // Setting alpha also resets RGB to white, so any tint from ColorSet is lost. 0.5 becomes
         // 127. Values outside 0..1 do not fit a byte.
-        BillboardSprites[sprite_id].Color = new Color((byte)255, (byte)255, (byte)255, (byte)(alpha * 255.0f));
+        BillboardSprites[sprite_id].Color = new Color(255, 255, 255, (byte)(alpha * 255.0f));
     }
 
     protected Color GameBillboardSpriteColorGet( int sprite_id )
@@ -1014,28 +1013,24 @@ namespace FuelDepot
 
     protected float GameScreenSpriteAlphaGet(int sprite_id)
     {
-        float alpha = (float)(ScreenSprites[sprite_id].Color.A) / 255.0f;
-
-        return alpha;
+        return ScreenSprites[sprite_id].Color.A / 255.0f;
     }
 
     protected void GameScreenSpriteAlphaSet(int sprite_id, float alpha)
     {
         // Same as the billboard version: the colour goes back to white, and alpha outside 0..1
         // does not fit a byte.
-        ScreenSprites[sprite_id].Color = new Color((byte)255, (byte)255, (byte)255, (byte)(alpha * 255.0f));
+        ScreenSprites[sprite_id].Color = new Color(255, 255, 255, (byte)(alpha * 255.0f));
     }
 
     protected Vector2 GameScreenSpriteImageSize(int sprite_id)
     {
-        Vector2 size = new Vector2(ScreenSprites[sprite_id].Texture.Width, ScreenSprites[sprite_id].Texture.Height);
-        return size;
+        return new Vector2(ScreenSprites[sprite_id].Texture.Width, ScreenSprites[sprite_id].Texture.Height);
     }
 
     protected Vector2 GameScreenSpritePositionGet(int sprite_id)
     {
-        Vector2 pos = ScreenSprites[sprite_id].Position;
-        return pos;
+        return ScreenSprites[sprite_id].Position;
     }
 
     protected void GameScreenSpritePositionSet(int sprite_id, Vector2 pos)
@@ -1121,9 +1116,7 @@ namespace FuelDepot
         float angle = (float)Math.Atan2( dir.X , dir.Z );
         angle = MathHelper.ToDegrees( angle );
 
-        Vector3 rot = new Vector3( 0.0f , angle , 0.0f );
-
-        return rot;
+        return new Vector3( 0.0f , angle , 0.0f );
     }
 
     protected Vector3 GameMathRotateVectorTo( Vector3 src_rot , Vector3 dst_rot , float delta )
@@ -1139,14 +1132,10 @@ namespace FuelDepot
 
     protected Vector3 GameMathWorldToScreen(Vector3 world_pos)
     {
-        Vector3 eye_pos;
-
         // World is the identity, so world_pos must already be in world space. The returned Z is
         // depth, from 0 at the near plane to 1 at the far plane. Points behind the camera still
         // project, with Z outside that range.
-        eye_pos = graphics.GraphicsDevice.Viewport.Project( world_pos , GameProjMatrix , GameViewMatrix , Matrix.Identity);
-
-        return eye_pos;
+        return graphics.GraphicsDevice.Viewport.Project( world_pos , GameProjMatrix , GameViewMatrix , Matrix.Identity);
     }
 
     protected int GameModelAdd( string model_path )
