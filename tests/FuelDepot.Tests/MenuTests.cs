@@ -3,7 +3,7 @@ using Xunit;
 
 namespace FuelDepot.Tests
 {
-    // Design jobs 1 to 4 and 15: the title, the menu, its pages and Exit.
+    // The title, the menu, its pages and Exit.
     public class MenuTests : DrivenGame
     {
         [Fact]

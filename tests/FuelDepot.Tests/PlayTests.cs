@@ -4,8 +4,8 @@ using Xunit;
 
 namespace FuelDepot.Tests
 {
-    // Design jobs 6 to 10, 13, 14 and 16: play, weapons, pickups, pods, death, pause, Continue,
-    // cameras. The player starts at the origin facing -Z.
+    // Play, weapons, pickups, pods, death, pause, Continue and the cameras. The player starts at
+    // the origin facing -Z.
     public class PlayTests : DrivenGame
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace FuelDepot.Tests
 {
-    // Design jobs 5, 11, 12 and 17: wave end, game over, the tutorial and presence.
+    // Wave end, game over, the tutorial and presence.
     public class WaveTests : DrivenGame
     {
         [Fact]
